@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Builds Program.exe and runs it with mono as a user starts it, one test a job, on an Xvfb display.
 [ -n "$DISPLAY" ] || exec xvfb-run -a bash "$0"
-cd "$(dirname "$0")/.." && dotnet build src -v q -nologo | tail -n 3 || exit 1
+cd "$(dirname "$0")/.." && dotnet build src -v q -nologo || exit 1
 exe=$PWD/src/bin/Debug/net48/Program.exe
 cd "$(mktemp -d)" && mkdir spiller
 echo '<SyncStatus name="Testspiller" modelName="Testmodell" />' > spiller/SyncStatus
